@@ -167,6 +167,7 @@ namespace NeoOutlookLib
         public bool SendMailTo(NeoMailItem mail)
         {
             bool ret = false;
+            ret = SendUsingMailTo(mail);
             return ret;
         }
 
