@@ -34,7 +34,7 @@ namespace NeoOutlookLib
                 {
                     ret = OpenMail(nItem);
                 }
-                else
+                else if (nItem != null)
                 {
                     ret = SendUsingMailTo(nItem);
                 }
@@ -62,12 +62,13 @@ namespace NeoOutlookLib
         {
             RegistryKey localKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
             string productName = (string)localKey.GetValue("ProductName");
+            localKey.Close();
             return productName.StartsWith("Windows 10");
         }
 
         public bool SendUsingMailTo(NeoMailItem neoMail)
         {
-            Process.Start(string.Format("mailto://?&subject={0}&body={1}", EncodeMailToValue(neoMail.Subject), EncodeMailToValue(neoMail.Body)));
+            Process.Start(string.Format("mailto:{0}?subject={1}&body={2}", EncodeMailToValue(neoMail.To), EncodeMailToValue(neoMail.Subject), EncodeMailToValue(neoMail.Body)));
             return true;
         }
 
@@ -159,7 +160,7 @@ namespace NeoOutlookLib
         {
             bool ret = false;
 
-            Process mailProcess = Process.Start(string.Format("mailto://?subject={0}&body={1}", EncodeMailToValue(mailItem.Subject), EncodeMailToValue(mailItem.Body)));
+            Process mailProcess = Process.Start(string.Format("mailto:{0}?subject={1}&body={2}", EncodeMailToValue(mailItem.To), EncodeMailToValue(mailItem.Subject), EncodeMailToValue(mailItem.Body)));
             ret = (mailProcess != null);
             return ret;
         }

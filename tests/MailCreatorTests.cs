@@ -39,7 +39,7 @@ namespace NeoOutlookLib.Tests
         private static void MailClientAt(string link)
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(Path.Combine(dir, "mailto:"));
+            Directory.CreateDirectory(dir);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mail-client"), Path.Combine(dir, link));
             Environment.CurrentDirectory = dir;
         }
@@ -58,17 +58,16 @@ namespace NeoOutlookLib.Tests
         public void ParseAndExecuteHandsTheMailToTheMailClientWhenAnotherIsDefault()
         {
             string link = MailLink("Thunderbird.Url.mailto", "{\"Subject\":\"Hi & bye\",\"Body\":\"a b\"}");
-            MailClientAt("mailto://?&subject=Hi%20%26%20bye&body=a%20b");
+            MailClientAt("mailto:?subject=Hi%20%26%20bye&body=a%20b");
             Assert.True(new MailCreator(link).ParseAndExecute());
         }
 
         [Fact]
-        public void OpenMailToAndSendMailToStartTheMailClientAtTheirOwnLinks()
+        public void OpenMailToAndSendMailToStartTheMailClientAtTheMailsLink()
         {
             NeoMailItem mail = NeoMailItem.CreateNeoMailItem(Json);
-            MailClientAt("mailto://?subject=Hi%20%26%20bye&body=plain%20text");
+            MailClientAt("mailto:ann%40example.com?subject=Hi%20%26%20bye&body=plain%20text");
             Assert.True(new MailCreator("").OpenMailTo(mail));
-            MailClientAt("mailto://?&subject=Hi%20%26%20bye&body=plain%20text");
             Assert.True(new MailCreator("").SendMailTo(mail));
         }
 
@@ -77,6 +76,8 @@ namespace NeoOutlookLib.Tests
         {
             string link = MailLink("Outlook.URL.mailto.15", Json);
             Assert.False(new MailCreator(link.Replace("vidyomail", "othermail")).ParseAndExecute());
+            Assert.False(new MailCreator(link + "x").ParseAndExecute());
+            Registry.SetValue(UserChoice, "progid", "Thunderbird.Url.mailto");
             Assert.False(new MailCreator(link + "x").ParseAndExecute());
         }
 
