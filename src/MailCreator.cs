@@ -10,8 +10,8 @@ namespace NeoOutlookLib
 {
     public class MailCreator
     {
-        private static readonly string Win7OutllokRegKey = "HKEY_CURRENT_USER\\Software\\Clients\\Mail";
-        private static readonly string Win10utllokRegKey = "HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\Shell\\Associations\\UrlAssociations\\mailto\\UserChoice";
+        private static readonly string Win7OutlookRegKey = "HKEY_CURRENT_USER\\Software\\Clients\\Mail";
+        private static readonly string Win10OutlookRegKey = "HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\Shell\\Associations\\UrlAssociations\\mailto\\UserChoice";
 
         public MailCreator(string uri)
         {
@@ -48,7 +48,7 @@ namespace NeoOutlookLib
             bool ret = true;
             try
             {
-                object keyValue = Microsoft.Win32.Registry.GetValue(Win10utllokRegKey, "progid", "none");
+                object keyValue = Microsoft.Win32.Registry.GetValue(Win10OutlookRegKey, "progid", "none");
                 ret = keyValue.ToString().ToLower().Contains("outlook");
             }
             catch (Exception ex)
