@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Web;
-using System.Web.UI;
 
 namespace NeoOutlookLib
 {
@@ -136,8 +135,7 @@ namespace NeoOutlookLib
             bool ret = false;
             try
             {
-                Microsoft.Office.Interop.Outlook.MailItem item = null;
-                item = mailItem.ToOfficeMailItem();
+                Microsoft.Office.Interop.Outlook.MailItem item = mailItem.ToOfficeMailItem();
 
                 if (item != null)
                 {
